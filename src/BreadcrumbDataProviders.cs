@@ -59,6 +59,59 @@ namespace DevExpress.Xpf.Controls.Internal {
             SourceList.ListChanged -= OnOriginListChanged;
         }
     }
+    /// <summary>
+    /// The source's items are the roots, with no children.
+    /// </summary>
+    public class BreadcrumbPlainListDataProvider : BreadcrumbBaseDataProvider {
+        public override IEnumerable<object> Roots { get { return OriginSource; } }
+        public BreadcrumbPlainListDataProvider(BreadcrumbDataController controller) : base(controller) {
+            OriginSource = controller.Source;
+        }
+        protected override void OnOriginListChangedOverride() {
+            Controller.RefreshData();
+        }
+        public override IEnumerable<object> FindPath(object item) {
+            return OriginSource.Contains(item) ? new[] { item } : null;
+        }
+        public override IEnumerable<object> GetChildren(object item) {
+            return EmptyArray<object>.Instance;
+        }
+    }
+    /// <summary>
+    /// The source's items are the roots and the accessor gives the children. FindPath climbs the
+    /// ParentMember value, the parent item itself, when there is one, else searches depth-first
+    /// from the roots.
+    /// </summary>
+    public class BreadcrumbHierarchyDataProvider : BreadcrumbPlainListDataProvider {
+        string ParentMember { get; }
+        HierarchyChildrenAccessor ChildrenAccessor { get; }
+        public BreadcrumbHierarchyDataProvider(BreadcrumbDataController controller, string parentMember, HierarchyChildrenAccessor childrenAccessor) : base(controller) {
+            ParentMember = parentMember;
+            ChildrenAccessor = childrenAccessor;
+        }
+        /// <summary>
+        /// Stops at an item with no parent or on a repeated item, so parent cycles end.
+        /// </summary>
+        public override IEnumerable<object> FindPath(object item) {
+            if(ParentMember == null)
+                return SearchPath(Roots, item);
+            var result = new List<object>();
+            for(var current = item; current != null && !result.Contains(current); current = PropertyDescriptorHelper.TryGetMemberValue(current, ParentMember).GetValueOrDefault(null))
+                result.Insert(0, current);
+            return result;
+        }
+        IEnumerable<object> SearchPath(IEnumerable<object> items, object item) {
+            foreach(var current in items) {
+                var path = Equals(current, item) ? EmptyArray<object>.Instance : SearchPath(GetChildren(current), item);
+                if(path != null)
+                    return new[] { current }.Concat(path);
+            }
+            return null;
+        }
+        public override IEnumerable<object> GetChildren(object item) {
+            return ChildrenAccessor(item);
+        }
+    }
     public class BreadcrumbSelfReferenceDataProvider : BreadcrumbBaseDataProvider {
         string KeyMember { get; }
         string ParentMember { get; }
@@ -158,7 +211,7 @@ namespace DevExpress.Xpf.Controls.Internal {
                 if(!viewedElements.Contains(current))
                     viewedElements.Add(current);
                 var parent = getParent(current);
-                if(parent != null && !viewedElements.Contains(current))
+                if(parent != null && !viewedElements.Contains(parent))
                     queue.Push(parent);
                 getChildren(current).Where(x => !viewedElements.Contains(x)).ForEach(queue.Push);
             }
