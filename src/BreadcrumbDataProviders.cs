@@ -56,7 +56,7 @@ namespace DevExpress.Xpf.Controls.Internal {
         protected virtual void OnOriginListChangedOverride() { }
         public virtual void RefreshData(){}
         public void Destroy() {
-            SourceList.ListChanged -= OnOriginListChanged;
+            DetachSourceListChanged();
         }
     }
     /// <summary>
