@@ -178,24 +178,22 @@ namespace DevExpress.Xpf.Controls.Internal {
         /// </summary>
         public ReadOnlyCollection<BreadcrumbPathNode> Navigate(string path, string separator) {
             var splittedPath = SplitPath(path, separator, false);
-            var path1 = splittedPath.Take(splittedPath.Length - 1).ToArray();
+            var parentPath = splittedPath.Take(splittedPath.Length - 1).ToArray();
             string filtrationString = splittedPath.LastOrDefault() ?? string.Empty;
             // The parent node is looked up again only when the parent path changes, so typing
             // within one segment reuses the cached node.
-            if(NavigatedNode == null || ShouldUpdateNavigatedNode(GetPath(NavigatedNode).ToArray(), path1)) {
+            if(NavigatedNode == null || ShouldUpdateNavigatedNode(GetPath(NavigatedNode).ToArray(), parentPath)) {
                 // With an empty parent path, as for a single segment with no separator, the root
                 // node is used.
-                var node = QueryPath(path1)
-                           ?? FindNode(path1)
-                           ?? (path1.Any() 
-                               ? (BreadcrumbNode)null 
-                               : RootNode);
-                NavigatedNode = node;
+                NavigatedNode = QueryPath(parentPath)
+                                ?? FindNode(parentPath)
+                                ?? (parentPath.Any() 
+                                    ? null 
+                                    : RootNode);
             }
-            Func<BreadcrumbNode, bool> condition = node => node.Text.StartsWith(filtrationString, StringComparison.InvariantCultureIgnoreCase);
             return NavigatedNode
                 ?.ChildNodes
-                .Where(x => condition(x))
+                .Where(x => x.Text.StartsWith(filtrationString, StringComparison.InvariantCultureIgnoreCase))
                 .Select(x => ConvertToPathNode(x, separator))
                 .ToReadOnlyCollection();
         }
