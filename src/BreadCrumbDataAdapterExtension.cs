@@ -28,8 +28,8 @@ namespace DevExpress.Xpf.Controls.Internal {
         /// <summary>
         /// Null when HasChildMember cannot be read or its value is not a bool.
         /// </summary>
-        public static bool? HasChildren(this IBreadcrumbDataAdapter dataProvider, object item) {
-            return GetMemberValue(item, dataProvider.HasChildMember, value => value as bool?);
+        public static bool? HasChildren(this IBreadcrumbDataAdapter dataAdapter, object item) {
+            return GetMemberValue(item, dataAdapter.HasChildMember, value => value as bool?);
         }
         static T GetMemberValue<T>(object item, string memberPath, Func<object, T> getValue) {
             return PropertyDescriptorHelper.TryGetMemberValue(item, memberPath).Match(getValue, default(T));

@@ -147,9 +147,9 @@ namespace DevExpress.Xpf.Controls.Internal {
         void RefreshHierarchy() {
             ChildrenMap.Clear();
             ParentMap.Clear();
-            var parent = GetSelfReferenceAccessor(OriginSource, KeyMember, ParentMember);
+            var getParent = GetSelfReferenceAccessor(OriginSource, KeyMember, ParentMember);
             foreach(var item in OriginSource) {
-                var parentItem = parent(item);
+                var parentItem = getParent(item);
                 if(parentItem != null)
                     ChildrenMap
                         .GetOrAdd(parentItem, () => new List<object>())
@@ -203,17 +203,17 @@ namespace DevExpress.Xpf.Controls.Internal {
         /// returns every item reached.
         /// </summary>
         static IEnumerable<object> ExtractConnectedElements(object root, Func<object, object> getParent, Func<object, IEnumerable<object>> getChildren) {
-            var queue = new Stack<object>();
+            var stack = new Stack<object>();
             var viewedElements = new HashSet<object>();
-            queue.Push(root);
-            while(queue.Any()) {
-                var current = queue.Pop();
+            stack.Push(root);
+            while(stack.Any()) {
+                var current = stack.Pop();
                 if(!viewedElements.Contains(current))
                     viewedElements.Add(current);
                 var parent = getParent(current);
                 if(parent != null && !viewedElements.Contains(parent))
-                    queue.Push(parent);
-                getChildren(current).Where(x => !viewedElements.Contains(x)).ForEach(queue.Push);
+                    stack.Push(parent);
+                getChildren(current).Where(x => !viewedElements.Contains(x)).ForEach(stack.Push);
             }
             return viewedElements.ToArray();
         }
