@@ -44,10 +44,9 @@ namespace DevExpress.Xpf.Controls.Internal {
                         dataAdapter.ChildSelector.SelectChildren(item)
                         ?? EmptyArray<object>.Instance);
             if(dataAdapter.ChildMember != null)
-                return new HierarchyChildrenAccessor(item => {
-                    var result = GetMemberValue(item, dataAdapter.ChildMember, value => value as IEnumerable<object>);
-                    return result ?? EmptyArray<object>.Instance;
-                });
+                return new HierarchyChildrenAccessor(item =>
+                        GetMemberValue(item, dataAdapter.ChildMember, value => value as IEnumerable<object>)
+                        ?? EmptyArray<object>.Instance);
             return new HierarchyChildrenAccessor(item => EmptyArray<object>.Instance);
         }
     }
